@@ -187,7 +187,10 @@ internal sealed class InventoryCommands
                 LastResult = "Held object cannot go in inventory";
                 return;
             }
-            int empty = SlotPolicy.FirstFree(view);
+            int origin = view.HeldOrigin;
+            int empty = origin >= 0 && view.Available(origin) && view.ItemAt(origin) == 0
+                ? origin
+                : SlotPolicy.FirstFree(view);
             if (empty < 0)
             {
                 LastResult = "Inventory full; held item kept in hand";

@@ -1,0 +1,8 @@
+namespace InventoryControls;
+
+internal enum WheelBinding
+{
+    None,
+    Up,
+    Down
+}
