@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using UnityEngine;
@@ -14,7 +15,6 @@ namespace InventoryControls;
 // frames with the input held down during each.
 internal sealed class Host
 {
-    internal const float Step = 0.1f;
     internal readonly PlayerAvatar Player = new PlayerAvatar();
     internal readonly InventoryUI Hotbar;
     internal readonly InventoryControlsPlugin Plugin;
@@ -86,28 +86,21 @@ internal sealed class Host
             button.Value.Press(words.Contains(button.Key));
         }
         Mouse.current.scroll.value = new Vector2(0f, words.Contains("WheelUp") ? 1f : words.Contains("WheelDown") ? -1f : 0f);
-        Time.time += Step;
-        return Run("Update");
+        Time.time += 0.1f;
+        return Run(() => _manager.SendMessage("Update"));
     }
 
     internal string Unload()
     {
-        return Run(null);
+        return Run(() => UnityEngine.Object.Destroy(_manager));
     }
 
-    private string Run(string message)
+    private string Run(Action step)
     {
         TextWriter console = Console.Out;
         var log = new StringWriter();
         Console.SetOut(log);
-        if (message != null)
-        {
-            _manager.SendMessage(message);
-        }
-        else
-        {
-            UnityEngine.Object.Destroy(_manager);
-        }
+        step();
         Console.SetOut(console);
 
         InventorySpot[] spots = Hotbar.GetComponentsInChildren<InventorySpot>();
@@ -122,8 +115,7 @@ internal sealed class Host
     private T Load<T>() where T : BaseUnityPlugin, new()
     {
         T plugin = _manager.AddComponent<T>();
-        string guid = typeof(T).GetCustomAttributes(typeof(BepInPlugin), false).Cast<BepInPlugin>().First().GUID;
-        Chainloader.PluginInfos[guid] = new PluginInfo { Instance = plugin };
+        Chainloader.PluginInfos[typeof(T).GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo { Instance = plugin };
         return plugin;
     }
 }

@@ -26,8 +26,7 @@ public static class Mathf
 
     public static float Min(float a, float b) => Math.Min(a, b);
 
-    public static bool Approximately(float a, float b) =>
-        Math.Abs(a - b) <= Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1e-6f);
+    public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-5f;
 }
 
 public record struct Vector2(float x, float y)

@@ -19,10 +19,7 @@ public class PluginTests
         return host;
     }
 
-    private static string Slots(Host host) =>
-        string.Join(" ", host.Hotbar.GetComponentsInChildren<InventorySpot>().Select(s => s.CurrentItem?.name ?? "-"));
-
-    private static string Hand(Host host) => host.Player.Held?.name ?? "-";
+    private static string Last(Host host, params string[] frames) => frames.Select(host.Frame).ToList()[^1];
 
     private static Item At(Host host, int slot) => host.Hotbar.GetComponentsInChildren<InventorySpot>()[slot].CurrentItem;
 
@@ -30,9 +27,9 @@ public class PluginTests
     public void StartTicksAndLogsEachNewResult()
     {
         Host host = Load("a", "b", "c");
-        Assert.EndsWith("[Info   :Inventory Controls] Selecting occupied slot 2", host.Frame("Mouse4"));
-        Assert.EndsWith("main=2", host.Frame(""));
-        Assert.Equal("b", Hand(host));
+        Assert.Equal("hand=b slots=[a - c] x=[0 90 -90] main=1 [Info   :Inventory Controls] Selecting occupied slot 2",
+            host.Frame("Mouse4"));
+        Assert.Equal("hand=b slots=[a - c] x=[-90 0 90] main=2", host.Frame(""));
     }
 
     [Fact]
@@ -41,15 +38,19 @@ public class PluginTests
         string config = Path.GetTempFileName();
         File.WriteAllText(config, "[Bindings - Put away]\nKeyboard or mouse = Q + LeftShift\n");
         Host host = Load(config, -1, "a", "b");
-        host.Frame("Q");
-        host.Frame("");
-        host.Frame("LeftShift Q");
-        Assert.Equal("a", Hand(host));
+        Assert.StartsWith("hand=a", Last(host, "Q", "", "LeftShift Q", ""));
 
         host.Plugin.Config.Bind("Bindings - Put away", "Keyboard Modifier", KeyCode.None, "").Value = KeyCode.None;
-        host.Frame("");
-        host.Frame("Q");
-        Assert.Equal("a b -", Slots(host) + " " + Hand(host));
+        Assert.StartsWith("hand=- slots=[a b]", Last(host, "Q"));
+    }
+
+    [Fact]
+    public void CycleWrapsBothWays()
+    {
+        Host host = Load("a", "-", "c");
+        Assert.StartsWith("hand=c slots=[a - -]", Last(host, "Mouse4"));
+        Assert.StartsWith("hand=a slots=[- - c]", Last(host, "DpadRight", ""));
+        Assert.StartsWith("hand=c slots=[a - -]", Last(host, "Mouse3", ""));
     }
 
     [Theory]
@@ -60,107 +61,75 @@ public class PluginTests
         Host host = Load("a", "-", "c");
         host.Frame("pick x");
         host.Player.Held.InTransition = true;
-        host.Frame("DpadRight");
-        for (int i = 0; i < frames; i++)
-        {
-            host.Frame("");
-        }
+        Last(host, Enumerable.Repeat("", frames).Prepend("DpadRight").ToArray());
         host.Player.Held.InTransition = false;
-        host.Frame("");
-        host.Frame("");
-        Assert.Equal(hand, Hand(host));
+        Assert.StartsWith("hand=" + hand, Last(host, "", ""));
     }
 
     [Fact]
     public void PutAwayReturnsToTheOriginSlotAndTakesTheReadyItemOut()
     {
         Host host = Load("a", "-", "c");
-        host.Frame("Alpha3");
-        host.Frame("");
-        host.Frame("Q");
-        Assert.Equal("a - c", Slots(host));
-        host.Frame("");
-        host.Frame("DpadDown");
-        Assert.Equal("c", Hand(host));
+        Assert.StartsWith("hand=- slots=[a - c]", Last(host, "Alpha3", "", "Q"));
+        Assert.StartsWith("hand=c slots=[a - -]", Last(host, "", "DpadDown"));
     }
 
     [Fact]
     public void DropLeavesTheHotbar()
     {
-        Host host = Load("a", "b", "-");
-        host.Frame("Alpha2");
-        host.Frame("");
-        Assert.Contains("Dropped held item; removed from hotbar", host.Frame("G"));
-        Assert.Equal("a - - -", Slots(host) + " " + Hand(host));
+        string line = Last(Load("a", "b", "-"), "Alpha2", "", "G");
+        Assert.StartsWith("hand=- slots=[a - -]", line);
+        Assert.EndsWith("Dropped held item; removed from hotbar", line);
     }
 
     [Fact]
     public void SlotKeyPutsTheHeldItemAwayFirst()
     {
-        Host host = Load("a", "b", "c");
-        host.Frame("Alpha1");
-        host.Frame("");
-        host.Frame("Alpha3");
-        host.Frame("");
-        Assert.Equal("a b - c", Slots(host) + " " + Hand(host));
+        Assert.StartsWith("hand=c slots=[a b -]", Last(Load("a", "b", "c"), "Alpha1", "", "Alpha3", ""));
     }
 
     [Fact]
     public void GuardsCancelWithTheirMessage()
     {
+        Assert.EndsWith("Held object cannot go in inventory", Last(Load("a", "-", "-"), "grab box", "Mouse4"));
+        Assert.EndsWith("Inventory full; held item kept in hand", Last(Load("a", "b", "c"), "pick x", "Q"));
+
         Host host = Load("a", "-", "-");
-        host.Frame("grab box");
-        Assert.Contains("Held object cannot go in inventory", host.Frame("Mouse4"));
-
-        host = Load("a", "b", "c");
-        host.Frame("pick x");
-        Assert.Contains("Inventory full; held item kept in hand", host.Frame("Q"));
-
-        host = Load("a", "-", "-");
         At(host, 0).InTransition = true;
-        Assert.Contains("Game rejected selection request", host.Frame("Mouse4"));
+        Assert.EndsWith("Game rejected selection request", host.Frame("Mouse4"));
 
         host = Load("a", "b", "-");
         host.Frame("Alpha2");
         host.Player.Held.InTransition = true;
-        string frames = string.Concat(Enumerable.Range(0, 25).Select(_ => host.Frame("")));
-        Assert.Contains("Timed out waiting for the game's inventory animation", frames);
+        Assert.Contains(Enumerable.Range(0, 25).Select(_ => host.Frame("")),
+            line => line.EndsWith("Timed out waiting for the game's inventory animation"));
 
-        host = Load("a", "b", "-");
-        host.Frame("Alpha1");
-        host.Frame("");
-        host.Frame("Mouse4");
-        Assert.Contains("Manual item change interrupted cycling", host.Frame("pick x"));
+        Assert.EndsWith("Manual item change interrupted cycling", Last(Load("a", "b", "-"), "Alpha1", "", "Mouse4", "pick x"));
     }
 
     [Fact]
     public void NewPlayerOrNoActingCancelsWhatIsUnderway()
     {
         Host host = Load("a", "b", "-");
-        host.Frame("Alpha1");
-        host.Frame("");
-        host.Frame("Mouse4");
+        Last(host, "Alpha1", "", "Mouse4");
         PlayerAvatar.instance = new PlayerAvatar();
-        host.Frame("");
-        host.Frame("");
+        Last(host, "", "");
         Assert.Null(PlayerAvatar.instance.Held);
 
         host = Load("a", "b", "-");
         host.Player.CanAct = false;
         host.Frame("Alpha2");
         host.Player.CanAct = true;
-        host.Frame("");
-        Assert.Equal("-", Hand(host));
+        Assert.StartsWith("hand=-", host.Frame(""));
     }
 
     [Fact]
     public void SlrUpgradeOpensMoreSlots()
     {
         Host host = Load(null, 2, "a", "b", "c", "d", "e", "f");
-        host.Frame("Alpha5");
-        Assert.Equal("e", Hand(host));
-        Assert.Contains("Slot is no longer available", host.Frame("Alpha6"));
-        Assert.Contains("Slot is no longer available", Load("a", "b", "c", "d").Frame("Alpha4"));
+        Assert.StartsWith("hand=e", host.Frame("Alpha5"));
+        Assert.EndsWith("Slot is no longer available", host.Frame("Alpha6"));
+        Assert.EndsWith("Slot is no longer available", Load("a", "b", "c", "d").Frame("Alpha4"));
     }
 
     [Fact]
