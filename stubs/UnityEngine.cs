@@ -156,20 +156,20 @@ public class Transform : Component
 {
     internal readonly List<Transform> Children = new List<Transform>();
     public Vector3 localPosition;
+    private Transform _parent;
 
-    public Transform parent { get; private set; }
     public int childCount => Children.Count;
 
     public Vector3 position
     {
-        get => parent == null ? localPosition : parent.position + localPosition;
-        set => localPosition = parent == null ? value : value - parent.position;
+        get => _parent == null ? localPosition : _parent.position + localPosition;
+        set => localPosition = _parent == null ? value : value - _parent.position;
     }
 
     public void SetParent(Transform value)
     {
-        parent?.Children.Remove(this);
-        parent = value;
+        _parent?.Children.Remove(this);
+        _parent = value;
         value?.Children.Add(this);
     }
 }
