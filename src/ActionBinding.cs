@@ -14,7 +14,7 @@ internal sealed class ActionBinding
     private readonly ConfigEntry<KeyCode> _keyModifier;
     private readonly ConfigEntry<KeyCode> _keyModifier2;
     private readonly ConfigEntry<ControllerButton> _controller;
-    private readonly ConfigEntry<ControllerButton> _modifier;
+    private readonly ConfigEntry<ControllerButton> _controllerModifier;
     private readonly ConfigEntry<WheelBinding> _wheel;
     private KeyCode _mainKey;
     private KeyCode[] _modifiers = Array.Empty<KeyCode>();
@@ -36,7 +36,7 @@ internal sealed class ActionBinding
             "Optional second modifier key for a three-key shortcut.");
         _controller = config.Bind(section, "Controller button", controller,
             "Choose a controller button. South = Xbox A / PlayStation Cross; East = B / Circle; West = X / Square; North = Y / Triangle. None disables it.");
-        _modifier = config.Bind(section, "Controller modifier", ControllerButton.None,
+        _controllerModifier = config.Bind(section, "Controller modifier", ControllerButton.None,
             "Optional controller button that must also be held.");
         _wheel = config.Bind(section, "Mouse wheel", WheelBinding.None,
             "Optional mouse-wheel direction. Does not require a keyboard shortcut.");
@@ -98,8 +98,8 @@ internal sealed class ActionBinding
         if (controller != null)
         {
             result.Connected |= BindingSource.Controller;
-            bool modifierHeld = _modifier.Value == ControllerButton.None ||
-                                (PadButton(_modifier.Value)?.isPressed ?? false);
+            bool modifierHeld = _controllerModifier.Value == ControllerButton.None ||
+                                (PadButton(_controllerModifier.Value)?.isPressed ?? false);
             if (modifierHeld && controller.wasPressedThisFrame)
             {
                 result.Pressed |= BindingSource.Controller;
